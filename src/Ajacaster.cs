@@ -1,0 +1,131 @@
+using System;
+using System.Runtime;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
+using std;
+using WebCasterCore;
+
+namespace WebCaster.API
+{
+    public unsafe partial class Ajacaster : IDisposable
+    {
+        public event EventHandler<StatusEventArgs> StatusEvent;
+        unsafe std.aj* pImpl;
+        GCHandle fnHandle;
+
+        /// <summary>
+        /// The handler list is copied to a local first, so a handler removed between the null check
+        /// and the call cannot cause a null invocation.
+        /// </summary>
+        [SpecialName]
+        protected void raise_StatusEvent(Object value0, StatusEventArgs value1) { var e = StatusEvent; if (e != null) e(value0, value1); }
+
+        unsafe WebCasterCore.ITricaster* getImpl()
+        {
+            return Module1.operator_arrow(pImpl);
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            // True comes from Dispose() and runs only ReleaseManaged; false runs only
+            // ReleaseNative.
+            if (A_0)
+            {
+                this.ReleaseManaged();
+            }
+            else
+            {
+                this.ReleaseNative();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            // Follows Dispose(true) so the GC does not also finalize this object.
+            System.GC.SuppressFinalize(this);
+        }
+    }
+
+    public unsafe partial class WebSource : ISource, IDisposable
+    {
+        unsafe std.ak* pImpl;
+
+        void ReleaseNative()
+        {
+            std.ak* impl;
+            std.ak* current = pImpl;
+            // A null pImpl means the native object is already released, so a repeated call does
+            // nothing.
+            if (current != null)
+            {
+                impl = current;
+                // The native destructor must run before its memory is freed.
+                Module1.WebSource_dtor(impl);
+                Module1.delete(impl, 16uL);
+                // Cleared so no later call can reach the freed object.
+                pImpl = null;
+            }
+        }
+
+        unsafe WebCasterCore.ISource* getImpl()
+        {
+            return Module1.operator_getImpl(pImpl);
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            if (A_0)
+            {
+                this.ReleaseManaged();
+            }
+            else
+            {
+                ReleaseNative();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            System.GC.SuppressFinalize(this);
+        }
+    }
+
+    public unsafe partial class Tricaster : IDisposable
+    {
+        public event EventHandler<StatusEventArgs> StatusEvent;
+        unsafe std.aj* pImpl;
+        GCHandle fnHandle;
+
+        [SpecialName]
+        protected void raise_StatusEvent(Object value0, StatusEventArgs value1) { var e = StatusEvent; if (e != null) e(value0, value1); }
+
+        unsafe WebCasterCore.ITricaster* getImpl()
+        {
+            return Module1.operator_arrow(pImpl);
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            if (A_0)
+            {
+                this.ReleaseManaged();
+            }
+            else
+            {
+                this.ReleaseNative();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            System.GC.SuppressFinalize(this);
+        }
+    }
+}

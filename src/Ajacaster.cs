@@ -14,6 +14,35 @@ namespace WebCaster.API
         unsafe std.aj* pImpl;
         GCHandle fnHandle;
 
+        public Ajacaster()
+        {
+            pImpl = Module1.CreateTricaster();
+            this.fnHandle = GCHandle.Alloc(new Action<string>(status => this.raise_StatusEvent(this, new StatusEventArgs(status))));
+            this.getImpl()->statusCallback = GCHandle.ToIntPtr(this.fnHandle);
+        }
+
+        ~Ajacaster()
+        {
+            Dispose(false);
+        }
+
+        void ReleaseNative()
+        {
+            std.aj* current = pImpl;
+            if (current != null)
+            {
+                Module1.Tricaster_dtor(current);
+                Module1.delete(current, 16uL);
+                pImpl = null;
+            }
+        }
+
+        void ReleaseManaged()
+        {
+            this.ReleaseNative();
+            if (this.fnHandle.IsAllocated) this.fnHandle.Free();
+        }
+
         /// <summary>
         /// The handler list is copied to a local first, so a handler removed between the null check
         /// and the call cannot cause a null invocation.
@@ -52,6 +81,21 @@ namespace WebCaster.API
     public unsafe partial class WebSource : ISource, IDisposable
     {
         unsafe std.ak* pImpl;
+
+        public WebSource()
+        {
+            pImpl = Module1.CreateSource();
+        }
+
+        ~WebSource()
+        {
+            Dispose(false);
+        }
+
+        void ReleaseManaged()
+        {
+            this.ReleaseNative();
+        }
 
         void ReleaseNative()
         {
@@ -100,6 +144,35 @@ namespace WebCaster.API
         public event EventHandler<StatusEventArgs> StatusEvent;
         unsafe std.aj* pImpl;
         GCHandle fnHandle;
+
+        public Tricaster()
+        {
+            pImpl = Module1.CreateTricaster();
+            this.fnHandle = GCHandle.Alloc(new Action<string>(status => this.raise_StatusEvent(this, new StatusEventArgs(status))));
+            this.getImpl()->statusCallback = GCHandle.ToIntPtr(this.fnHandle);
+        }
+
+        ~Tricaster()
+        {
+            Dispose(false);
+        }
+
+        void ReleaseNative()
+        {
+            std.aj* current = pImpl;
+            if (current != null)
+            {
+                Module1.Tricaster_dtor(current);
+                Module1.delete(current, 16uL);
+                pImpl = null;
+            }
+        }
+
+        void ReleaseManaged()
+        {
+            this.ReleaseNative();
+            if (this.fnHandle.IsAllocated) this.fnHandle.Free();
+        }
 
         [SpecialName]
         protected void raise_StatusEvent(Object value0, StatusEventArgs value1) { var e = StatusEvent; if (e != null) e(value0, value1); }

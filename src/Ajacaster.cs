@@ -48,7 +48,7 @@ namespace WebCaster.API
         /// and the call cannot cause a null invocation.
         /// </summary>
         [SpecialName]
-        protected void raise_StatusEvent(Object value0, StatusEventArgs value1) { var e = StatusEvent; if (e != null) e(value0, value1); }
+        protected void raise_StatusEvent(Object sender, StatusEventArgs e) { var handler = StatusEvent; if (handler != null) handler(sender, e); }
 
         unsafe WebCasterCore.ITricaster* getImpl()
         {
@@ -56,11 +56,11 @@ namespace WebCaster.API
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // True comes from Dispose() and runs only ReleaseManaged; false runs only
             // ReleaseNative.
-            if (A_0)
+            if (disposing)
             {
                 this.ReleaseManaged();
             }
@@ -120,9 +120,9 @@ namespace WebCaster.API
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 this.ReleaseManaged();
             }
@@ -175,7 +175,7 @@ namespace WebCaster.API
         }
 
         [SpecialName]
-        protected void raise_StatusEvent(Object value0, StatusEventArgs value1) { var e = StatusEvent; if (e != null) e(value0, value1); }
+        protected void raise_StatusEvent(Object sender, StatusEventArgs e) { var handler = StatusEvent; if (handler != null) handler(sender, e); }
 
         unsafe WebCasterCore.ITricaster* getImpl()
         {
@@ -183,9 +183,9 @@ namespace WebCaster.API
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 this.ReleaseManaged();
             }

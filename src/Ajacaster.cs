@@ -99,16 +99,14 @@ namespace WebCaster.API
 
         void ReleaseNative()
         {
-            std.ak* impl;
             std.ak* current = pImpl;
             // A null pImpl means the native object is already released, so a repeated call does
             // nothing.
             if (current != null)
             {
-                impl = current;
                 // The native destructor must run before its memory is freed.
-                Module1.WebSource_dtor(impl);
-                Module1.delete(impl, 16uL);
+                Module1.WebSource_dtor(current);
+                Module1.delete(current, 16uL);
                 // Cleared so no later call can reach the freed object.
                 pImpl = null;
             }

@@ -11,7 +11,7 @@ namespace WebCaster.API
     public unsafe partial class Ajacaster : IDisposable
     {
         public event EventHandler<StatusEventArgs> StatusEvent;
-        unsafe std.aj* pImpl;
+        unsafe std.shared_ptr<ITricaster>* pImpl;
         GCHandle fnHandle;
 
         public Ajacaster()
@@ -28,7 +28,7 @@ namespace WebCaster.API
 
         void ReleaseNative()
         {
-            std.aj* current = pImpl;
+            std.shared_ptr<ITricaster>* current = pImpl;
             if (current != null)
             {
                 Module1.Tricaster_dtor(current);
@@ -80,7 +80,7 @@ namespace WebCaster.API
 
     public unsafe partial class WebSource : ISource, IDisposable
     {
-        unsafe std.ak* pImpl;
+        unsafe std.shared_ptr<WebCasterCore.ISource>* pImpl;
 
         public WebSource()
         {
@@ -99,7 +99,7 @@ namespace WebCaster.API
 
         void ReleaseNative()
         {
-            std.ak* current = pImpl;
+            std.shared_ptr<WebCasterCore.ISource>* current = pImpl;
             // A null pImpl means the native object is already released, so a repeated call does
             // nothing.
             if (current != null)
@@ -114,7 +114,7 @@ namespace WebCaster.API
 
         unsafe WebCasterCore.ISource* getImpl()
         {
-            return Module1.operator_getImpl(pImpl);
+            return Module1.operator_arrow(pImpl);
         }
 
         [HandleProcessCorruptedStateExceptions]
@@ -140,7 +140,7 @@ namespace WebCaster.API
     public unsafe partial class Tricaster : IDisposable
     {
         public event EventHandler<StatusEventArgs> StatusEvent;
-        unsafe std.aj* pImpl;
+        unsafe std.shared_ptr<ITricaster>* pImpl;
         GCHandle fnHandle;
 
         public Tricaster()
@@ -157,7 +157,7 @@ namespace WebCaster.API
 
         void ReleaseNative()
         {
-            std.aj* current = pImpl;
+            std.shared_ptr<ITricaster>* current = pImpl;
             if (current != null)
             {
                 Module1.Tricaster_dtor(current);

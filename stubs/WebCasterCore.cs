@@ -1,15 +1,15 @@
-// Stand-in for the native side, which can't be had here: the WebCasterCore devices and sources and
-// the C++ runtime (std::shared_ptr, operator delete). Real native memory; Status plays the device.
+// Stand-in for the native side: the WebCasterCore devices and sources and the C++ runtime
+// (std::shared_ptr, operator delete). Real native memory; Status plays the device.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
+using std;
 using WebCasterCore;
 
 namespace std
 {
-    public unsafe struct aj { public ITricaster* ptr; }
-    public unsafe struct ak { public ISource* ptr; }
+    public unsafe struct shared_ptr<T> where T : unmanaged { public T* ptr; }
 }
 
 namespace WebCasterCore
@@ -35,31 +35,30 @@ public static unsafe class Module1
         Interlocked.Decrement(ref Live);
     }
 
-    public static std.aj* CreateTricaster()
+    public static shared_ptr<ITricaster>* CreateTricaster()
     {
-        std.aj* impl = (std.aj*)allocate(16);
+        var impl = (shared_ptr<ITricaster>*)allocate(16);
         impl->ptr = (ITricaster*)allocate(sizeof(ITricaster));
         devices.Add((IntPtr)impl->ptr);
         return impl;
     }
 
-    public static std.ak* CreateSource()
+    public static shared_ptr<ISource>* CreateSource()
     {
-        std.ak* impl = (std.ak*)allocate(16);
+        var impl = (shared_ptr<ISource>*)allocate(16);
         impl->ptr = (ISource*)allocate(sizeof(ISource));
         return impl;
     }
 
-    public static ITricaster* operator_arrow(std.aj* impl) => impl->ptr;
-    public static ISource* operator_getImpl(std.ak* impl) => impl->ptr;
+    public static T* operator_arrow<T>(shared_ptr<T>* impl) where T : unmanaged => impl->ptr;
 
-    public static void Tricaster_dtor(std.aj* impl)
+    public static void Tricaster_dtor(shared_ptr<ITricaster>* impl)
     {
         devices.Remove((IntPtr)impl->ptr);
         delete(impl->ptr, 8uL);
     }
 
-    public static void WebSource_dtor(std.ak* impl) => delete(impl->ptr, 1uL);
+    public static void WebSource_dtor(shared_ptr<ISource>* impl) => delete(impl->ptr, 1uL);
 
     public static void Status(string line)
     {
